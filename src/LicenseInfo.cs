@@ -129,7 +129,7 @@ namespace LicenseControlLib
         private static LicenseInfo GetLicenseInfoWithUsers(string[] licenseContent)
         {
             var validaUsuariosStatus = Convert.ToBoolean(string.IsNullOrEmpty(licenseContent[6]) ? bool.FalseString : licenseContent[6]);
-            var linkedUsers = (string.IsNullOrEmpty(licenseContent[7]) ? string.Empty : licenseContent[7]).Split(',').ToList();
+            var linkedUsers = GetLinkedUsersInfo(licenseContent[7]);
             return new LicenseInfo
             {
                 HardwareKey = licenseContent[0],

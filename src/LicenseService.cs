@@ -14,7 +14,6 @@ using LicenseControlLib.ApiRequests.Models;
 using LicenseControlLib.Exceptions;
 using LicenseControlLib.Forms;
 using LicenseControlLib.Models;
-using LicenseControlLib.Services;
 using Nampula.Framework;
 using Nampula.Framework.Globals.Constants;
 using Nampula.Framework.Models;
@@ -150,7 +149,7 @@ namespace LicenseControlLib
                     // a superuser is offered the licence form. A licence expired locally still
                     // ends in an error.
                     currentLicenseInfo = GetLicenseInfoFromDbOrNull() ?? TryUpdateLicense(ex);
-                    LancarExcecaoSeLicencaExpiradaLocalmente(currentLicense: null, currentLicenseInfo);
+                    LancarExcecaoSeLicencaExpiradaLocalmente(moduleName: null, currentLicenseInfo);
 
                     // Only TLS or web failures show the warning that the add-on keeps working
                     // offline; ServidorIndisponivelException is logged without it.
@@ -168,7 +167,7 @@ namespace LicenseControlLib
                 {
                     AlertOnError(ex.Message);
                     currentLicenseInfo = TryUpdateLicense(ex);
-                    LancarExcecaoSeLicencaExpiradaLocalmente(currentLicense: null, currentLicenseInfo);
+                    LancarExcecaoSeLicencaExpiradaLocalmente(moduleName: null, currentLicenseInfo);
                 }
                 catch (LimiteMaximoUsuariosPorLicencaException ex)
                 {
@@ -367,6 +366,11 @@ namespace LicenseControlLib
             throw new Exception(
                 $"Prazo de {PrazoRegularizacaoEmDias} dias encerrado. A quantidade de usuários cadastrados no SAP está superior à quantidade contratada para o produto \"{nomeProduto}\". " +
                 "Será necessário entrar em contato com o departamento comercial para regularizar as licenças.");
+        }
+
+        private int ObterTotalGeralLicencasDoSap()
+        {
+            return _dadosDoSistemaService.ObterContagemDeUsuarios().ContagemDeUsuarios;
         }
 
         private bool DeveConsultarLicencasNoSap(ControleLicencaUsuarioState estado, DateTime dataServidor)

@@ -1,5 +1,3 @@
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using LicenseControlLib.ApiRequests.Exceptions;
 using LicenseControlLib.ApiRequests.Models;
 using LicenseControlLib.ApiRequests.Repositories;
@@ -8,7 +6,6 @@ using LicenseControlLib.DataExtraction;
 using LicenseControlLib.Exceptions;
 using LicenseControlLib.Models;
 using LicenseControlLib.Repositorio;
-using LicenseControlShared.Models;
 using Newtonsoft.Json.Linq;
 using SAPbobsCOM;
 using SAPBusinessOneLicense;
@@ -67,13 +64,14 @@ namespace LicenseControlLib
             if (!UltimaVerificacaoEfetuada.HasValue)
                 return true;
 
-            // Once a check has run at or after PrimeiraVerificacaoProgramada (10:00 by default),
+            // Once a check has run at or after SegundaVerificacaoProgramada (16:00 by default),
             // no further check runs while this instance lives.
-            if (UltimaVerificacaoEfetuada >= PrimeiraVerificacaoProgramada)
+            if (UltimaVerificacaoEfetuada >= SegundaVerificacaoProgramada)
                 return false;
 
-            // From here on, the last check ran before 10:00. Example: last check at 09:30 and now
-            // 11:00 or 17:00 gives true; now 09:45 gives false.
+            // From here on, the last check ran before 16:00. Example: last check at 09:30 and now
+            // 11:00 or 17:00 gives true; now 09:45 gives false; last check at 10:30 and now 17:00
+            // gives true, now 11:00 false.
             var horaAtual = DateTime.Now.TimeOfDay;
             if (horaAtual >= SegundaVerificacaoProgramada)
                 return true;
@@ -246,10 +244,10 @@ namespace LicenseControlLib
 
         protected bool CheckingIfHashNeedsToBeUpdated(LicenseInfo licInfoInDb, LicenseInfo licInforInServer)
         {
-            // Returns true when both lists contain the same users, in any order. Because it is
-            // OR-ed in HaveToUpdateLicenseInDb, identical user lists also lead to a save.
-            return licInfoInDb.LinkedUsers.All(x => licInforInServer.LinkedUsers.Contains(x)) &&
-                licInforInServer.LinkedUsers.All(x => licInfoInDb.LinkedUsers.Contains(x));
+            // Returns true when the two lists differ, in any order, so a changed user list leads to
+            // a save in HaveToUpdateLicenseInDb.
+            return !(licInfoInDb.LinkedUsers.All(x => licInforInServer.LinkedUsers.Contains(x)) &&
+                licInforInServer.LinkedUsers.All(x => licInfoInDb.LinkedUsers.Contains(x)));
         }
 
         protected bool HaveToUpdateLicenseInDb(LicenseInfo licInfoInDb, LicenseInfo licInfoInServer)
@@ -365,8 +363,8 @@ namespace LicenseControlLib
 
             var retornoLicencaOk = _licenseRepository.LicencaOk(fabricaRequisicaoLicenca);
 
-            // Convert.ToInt32 turns a null day count into 0.
-            return Convert.ToInt32(fabricaRequisicaoLicenca.BuscarDiasParaExpirar ? retornoLicencaOk.DiasParaExpirar : (int?)null);
+            // A null day count is returned as it is, so the caller can alert about it.
+            return fabricaRequisicaoLicenca.BuscarDiasParaExpirar ? retornoLicencaOk.DiasParaExpirar : (int?)null;
         }
 
 
@@ -853,9 +851,8 @@ namespace LicenseControlLib
         protected static string LogFileName()
         {
             var basePath = System.IO.Path.GetTempPath();
-            // "hh" is the 12-hour clock, so for example 09:00 and 21:00 on the same day share one
-            // file name.
-            var fileName = $"lic_error_log_{DateTime.Now.ToString("dd_MM_yyyy_hh")}.exp";
+            // "HH" is the 24-hour clock, so each hour of the day has its own file name.
+            var fileName = $"lic_error_log_{DateTime.Now.ToString("dd_MM_yyyy_HH")}.exp";
             return System.IO.Path.Combine(basePath, fileName);
         }
 

@@ -1,0 +1,10 @@
+namespace SAPBusinessOneLicense
+{
+    /// <summary>
+    /// The SLD service's hardware key of the SAP installation.
+    /// </summary>
+    public class GetHardwareKeyResult
+    {
+        public string pHK { get; set; }
+    }
+}
