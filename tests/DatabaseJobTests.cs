@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using LicenseControlLib.Exceptions;
 using LicenseControlLib.Models;
 using LicenseControlLib.Repositorio;
@@ -42,6 +44,102 @@ namespace LicenseControlLib.Tests
                          "HashLicenseId", "LastCheck", "CnpjDataCheck", "RefData1", "RefData2" })
                 Assert.Equal(1, QueryService.ExistsColumn(service.ConnectionString, TestEnvironment.CompanyDataBase, column, "License"));
             Assert.Equal("nvarchar(max)", QueryService.GetColumnDataType(service.ConnectionString, TestEnvironment.CompanyDataBase, "License", "LicenseKey"));
+        }
+
+        [Fact]
+        public void AddKeyOfAKeyForAnotherSystemIsRefusedAndStoresNothing()
+        {
+            var service = TestEnvironment.Start();
+            var key = LicenseInfoService.GetKey(new LicenseInfo
+            {
+                ProductName = TestEnvironment.ProductName, HardwareKey = "OUTRA", SystemNumber = "1", InstallNumber = "2",
+                DateExpiration = DateTime.Now.AddYears(1)
+            });
+
+            var error = Assert.Throws<Exception>(() => service.AddKey(key));
+
+            Assert.StartsWith("Os dados do sistema não correspondem", error.Message);
+            Assert.False(service.HasAnyLicense());
+        }
+
+        [Fact]
+        public void AddFileOfAMissingFileIsRefusedNamingTheFile()
+        {
+            var service = TestEnvironment.Start();
+            var file = Path.Combine(Path.GetTempPath(), "nao-existe.lic");
+
+            var error = Assert.Throws<Exception>(() => service.AddFile(file));
+
+            Assert.Contains(file, error.Message);
+        }
+
+        [Fact]
+        public void ADatabaseWithNoLicenseAnswersThatThereIsNone()
+        {
+            var service = TestEnvironment.Start();
+
+            Assert.False(service.HasAnyLicense());
+            Assert.Null(service.GetLicenseInfo().ProductName);
+            Assert.True(service.IsExpiration(null));
+            Assert.True(service.CompareLicenses(null));
+            Assert.False(service.CompareLicenses("hash"));
+            Assert.Equal("Não existe licença pra esse produto", Assert.Throws<Exception>(() => service.GetPluginIdHash()).Message);
+            service.RemoveLastLicenses();
+            Assert.False(service.HasAnyLicense());
+        }
+
+        [Fact]
+        public void GetLogsLicensesUsersGivesBackTheLogNewestFirst()
+        {
+            var service = TestEnvironment.Start();
+            foreach (var users in new[] { "manager", "manager,vendas" })
+            {
+                var log = new LicenseLogUser(TestEnvironment.CompanyDataBase)
+                {
+                    DateAdd = DateTime.Now, UserName = "manager", MachineName = "pc", LicenseUsers = users,
+                    UnassignedUserLicense = "", LicenseId = 3
+                };
+                log.CreateTableLicenseLogUserIfNoExist(service.ConnectionString, TestEnvironment.CompanyDataBase);
+                log.Add(service.ConnectionString);
+            }
+
+            var logs = service.GetLogsLicensesUsers();
+
+            Assert.Equal(new[] { "manager,vendas", "manager" }, logs.Select(log => log.LicenseUsers));
+            Assert.All(logs, log => Assert.Equal(3, log.LicenseId));
+        }
+
+        [Fact]
+        public void VerificarCnpjValidoOfTextThatIsNoTaxIdIsFalse()
+        {
+            Assert.False(TestEnvironment.Start().VerificarCnpjValido("12.345"));
+        }
+
+        [Fact]
+        public void LicenseRowIsAddedReadUpdatedAndRemoved()
+        {
+            var connectionString = TestEnvironment.NewDatabase();
+            var license = new License(TestEnvironment.CompanyDataBase);
+            license.SetPrefix("PRE");
+            license.CreateTableIfNoExist(connectionString);
+            license.ProductName = "O'Produto";
+            license.UserName = "manager";
+            license.DateAdd = new DateTime(2026, 1, 2, 3, 4, 5);
+            license.LicenceKey = string.Empty;
+            license.Add(connectionString);
+
+            var stored = license.GetLatestLicense(connectionString, "O'Produto");
+            Assert.True(stored.Id > 0);
+            Assert.Equal(("manager", new DateTime(2026, 1, 2, 3, 4, 5)), (stored.UserName, stored.DateAdd));
+
+            stored.DBName = license.DBName;
+            stored.TableName = license.TableName;
+            stored.HashLicenseId = "hash";
+            stored.Update(connectionString);
+            Assert.Equal("hash", license.GetLatestLicense(connectionString, "O'Produto").HashLicenseId);
+
+            license.RemoveLicense(connectionString, "O'Produto");
+            Assert.Null(license.GetLatestLicense(connectionString, "O'Produto"));
         }
     }
 }
