@@ -45,6 +45,7 @@ namespace LicenseControlLib.Forms
             Controls.Add(_chave);
             Controls.Add(new Label { Text = "Chave da licença", Dock = DockStyle.Top, Height = 20 });
             Controls.Add(_licencaAtual);
+            // Nothing to run on load but showing the licence as stored.
             Load += (sender, args) => Executar(() => { });
         }
 
