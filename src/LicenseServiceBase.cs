@@ -884,7 +884,8 @@ namespace LicenseControlLib
             _isDisposed = true;
             _licenseRepository.Dispose();
             _systemRepository.Dispose();
-            _dadosDoSistemaService.Dispose();
+            // Init creates the service, so a service whose Init never ran has none to dispose.
+            _dadosDoSistemaService?.Dispose();
         }
 
         protected LicenseLogUser CreateLicenseLog()

@@ -29,6 +29,12 @@ namespace LicenseControlLib.Tests
 
             SqlDialectSingleton.Instance.ExecuteSql("DELETE [SLDDATA]..[LicenseServers]", connectionString);
             Assert.Throws<ErroSLDServerNaoEncontradoException>(() => TestEnvironment.Start(connectionString));
+
+            LicenseService.Instance.Dispose();
+            var refused = LicenseService.Instance;
+            Assert.Throws<Exception>(() => refused.Init(TestEnvironment.CompanyDataBase, null, new DadosDoAmbiente(), connectionString));
+            refused.Dispose();
+            Assert.True(refused.IsDisposed);
         }
 
         [Fact]
