@@ -183,7 +183,7 @@ namespace LicenseControlLib
         public void CreateTableIfNoExist(DbConnectionString dbConnectionString)
         {
             var isHana = dbConnectionString.IsHana();
-            if (QueryService.ExitsTableSql(dbConnectionString, DBName, TableName) <= 0)
+            if (QueryService.ExistsTableSql(dbConnectionString, DBName, TableName) <= 0)
             {
                 if (isHana)
                 {

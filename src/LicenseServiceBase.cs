@@ -101,10 +101,10 @@ namespace LicenseControlLib
 
             // Returns an empty string when the database has no SLD data, so callers must handle an
             // empty link.
-            if (!QueryService.TemOBancoSldDate(connectionString))
+            if (!QueryService.TemOBancoSldData(connectionString))
                 return string.Empty;
 
-            return GePathFromDados(SLDLicenseServers.Instance.GetSldLicenseServer(connectionString));
+            return GetPathFromDados(SLDLicenseServers.Instance.GetSldLicenseServer(connectionString));
         }
 
         private string GetSldFromCommon(DbConnectionString connectionString)
@@ -122,13 +122,13 @@ namespace LicenseControlLib
             return url;
         }
 
-        private static string GePathFromDados(SLDLicenseServersData dados)
+        private static string GetPathFromDados(SLDLicenseServersData dados)
         {
             var url = string.Empty;
             if (Uri.IsWellFormedUriString(dados.AccessUrl, UriKind.Absolute))
             {
-                var uriSid = new Uri(dados.AccessUrl);
-                url = $"{uriSid.Scheme}://{uriSid.Host}:{uriSid.Port}";
+                var uriSld = new Uri(dados.AccessUrl);
+                url = $"{uriSld.Scheme}://{uriSld.Host}:{uriSld.Port}";
                 if (!Uri.IsWellFormedUriString(url, UriKind.Absolute))
                     url = string.Empty;
             }

@@ -12,7 +12,7 @@ namespace LicenseControlLib
     {
         private const string SldDataBaseName = "SLDDATA";
 
-        public static int ExitsTableSql(DbConnectionString connectionString, string dbName, string tableName)
+        public static int ExistsTableSql(DbConnectionString connectionString, string dbName, string tableName)
         {
             var query = connectionString.IsHana()
                 ? "SELECT COUNT(*) FROM SYS.TABLES WHERE SCHEMA_NAME = ? AND TABLE_NAME = ?"
@@ -91,9 +91,9 @@ namespace LicenseControlLib
             return SqlDialectSingleton.Instance.GetScalar<string>(connectionString, query);
         }
 
-        public static bool TemOBancoSldDate(DbConnectionString connectionString)
+        public static bool TemOBancoSldData(DbConnectionString connectionString)
         {
-            return SqlDialectSingleton.Instance.DbExits(connectionString, SldDataBaseName);
+            return SqlDialectSingleton.Instance.DbExists(connectionString, SldDataBaseName);
         }
     }
 }

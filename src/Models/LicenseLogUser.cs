@@ -46,7 +46,7 @@ namespace LicenseControlLib.Models
 
         public void CreateTableLicenseLogUserIfNoExist(DbConnectionString dbConnectionString, string dbName)
         {
-            if (QueryService.ExitsTableSql(dbConnectionString, dbName, TableName) > 0)
+            if (QueryService.ExistsTableSql(dbConnectionString, dbName, TableName) > 0)
                 return;
 
             string query;

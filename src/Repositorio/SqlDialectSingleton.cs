@@ -70,7 +70,7 @@ namespace LicenseControlLib.Repositorio
             return ExecuteScalar<T>(sql, connectionParameter);
         }
 
-        public bool DbExits(DbConnectionString dbConnectionString, string dbName)
+        public bool DbExists(DbConnectionString dbConnectionString, string dbName)
         {
             var sql = dbConnectionString.IsHana()
                 ? "SELECT COUNT(*) FROM SYS.SCHEMAS WHERE SCHEMA_NAME = ?"

@@ -25,7 +25,7 @@ namespace LicenseControlLib.ApiRequests.Interfaces
 
         T GetScalar<T>(DbConnectionString connectionParameter, string sql);
 
-        bool DbExits(DbConnectionString dbConnectionString, string dbName);
+        bool DbExists(DbConnectionString dbConnectionString, string dbName);
 
         /// <summary>
         /// Insert for HANA that takes the table name and returns a typed value.

@@ -177,7 +177,7 @@ namespace LicenseControlLib.ApiRequests.Models
         {
             List<int> listaNumerosCnpj;
 
-            if (!_cnpjPossueCarateresAlfabeticos(cnpj))
+            if (!_cnpjPossuiCaracteresAlfabeticos(cnpj))
             {
                 // Only reached with no letters, and the pattern allows only digits, so the parse
                 // succeeds.
@@ -197,7 +197,7 @@ namespace LicenseControlLib.ApiRequests.Models
             return cnpj.EndsWith(cnpjGerado);
         }
 
-        private static bool _cnpjPossueCarateresAlfabeticos(string cnpj)
+        private static bool _cnpjPossuiCaracteresAlfabeticos(string cnpj)
         {
             var regex = ".*[A-Za-z].*";
 
