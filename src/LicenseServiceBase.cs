@@ -215,8 +215,8 @@ namespace LicenseControlLib
 
         public LicenseInfo AddKey(string key, string hashId = null)
         {
-            var keyIsValid = LicenseInfoService.GetLicense(key);
-            this.AddLicense(keyIsValid, hashId);
+            var licenseInfo = LicenseInfoService.GetLicense(key);
+            this.AddLicense(licenseInfo, hashId);
             return GetLicenseInfo();
         }
 
@@ -622,8 +622,8 @@ namespace LicenseControlLib
         {
             var nomeUserLogado = AmbientDataCurrent.LoggedUser;
             var userOnSap = _dadosDoSistemaService.ObterUsuarioDoSapPor(nomeUserLogado);
-            bool isUserASuperUser = userOnSap.SuperUsuario == "N";
-            if (isUserASuperUser)
+            bool isNotASuperUser = userOnSap.SuperUsuario == "N";
+            if (isNotASuperUser)
                 throw new Exception("Usuario não é super usuário, não será possivel abrir administração de licença", ex);
         }
 

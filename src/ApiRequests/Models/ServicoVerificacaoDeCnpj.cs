@@ -192,9 +192,9 @@ namespace LicenseControlLib.ApiRequests.Models
 
             var segundoDigitoValidador = _calcularSegundoDigitoValidador(listaNumerosCnpj, primeiroDigitoValidador);
 
-            var cnpjGerado = primeiroDigitoValidador.ToString() + segundoDigitoValidador.ToString();
+            var digitosValidadores = primeiroDigitoValidador.ToString() + segundoDigitoValidador.ToString();
 
-            return cnpj.EndsWith(cnpjGerado);
+            return cnpj.EndsWith(digitosValidadores);
         }
 
         private static bool _cnpjPossuiCaracteresAlfabeticos(string cnpj)
