@@ -176,7 +176,7 @@ namespace LicenseControlLib
             var licenseInfo = LicenseInfoService.GetLicense(LicenceKey);
             if (licenseInfo.ValidaUsuario)
             {
-                AddUserLicenseLog(dbConnectionString, licenseInfo, Convert.ToInt64(Id));
+                AddUserLicenseLog(dbConnectionString, licenseInfo, Id);
             }
         }
 

@@ -206,16 +206,14 @@ namespace LicenseControlLib.ApiRequests.Models
 
         private static List<int> _converterCaracteresParaNumericos(string cnpj)
         {
-            var caracteresDoCnpj = cnpj.ToCharArray();
-
             var objetosNumericos = new List<int>();
 
-            foreach (var caracter in caracteresDoCnpj)
+            foreach (var caracter in cnpj)
             {
                 objetosNumericos.Add(_converterCaracterParaNumero(caracter));
             }
 
-            return objetosNumericos.ToList();
+            return objetosNumericos;
         }
 
         /// <summary>
@@ -260,11 +258,10 @@ namespace LicenseControlLib.ApiRequests.Models
         private static int _calcularDigitoValidador(List<int> listaNumerosCnpj, int[] arrayPeso)
         {
             var soma = 0;
-            var arrayCnpj = listaNumerosCnpj.ToArray();
 
             for (var i = 0; i < arrayPeso.Length; i++)
             {
-                soma += arrayCnpj[i] * arrayPeso[i];
+                soma += listaNumerosCnpj[i] * arrayPeso[i];
             }
 
             var resto = soma % 11;
